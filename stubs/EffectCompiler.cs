@@ -50,16 +50,15 @@ foreach (Match technique in techniqueBlock.Matches(source))
 }
 
 var glsl = new List<string>();
-JsonElement globals = default;
 foreach (var (isVertex, entry) in shaders)
 {
     Run("glslangValidator", $"-D -V -S {(isVertex ? "vert" : "frag")} -e {entry} -o {entry}.spv effect.hlsl");
     glsl.Add(Run("spirv-cross", $"--version 120 --flatten-ubo --no-420pack-extension {entry}.spv"));
-    var types = JsonDocument.Parse(Run("spirv-cross", $"{entry}.spv --reflect")).RootElement.GetProperty("types");
-    foreach (var type in types.EnumerateObject())
-        if (type.Value.GetProperty("name").GetString() == "$Global")
-            globals = type.Value.GetProperty("members");
 }
+
+// glslang keeps every global in each shader's $Global block, so one shader's layout serves all.
+var types = JsonDocument.Parse(Run("spirv-cross", $"{shaders[0].Entry}.spv --reflect")).RootElement.GetProperty("types");
+var globals = types.EnumerateObject().First(type => type.Value.GetProperty("name").GetString() == "$Global").Value.GetProperty("members");
 
 // The parameters in the order of the globals, shaped by their HLSL types.
 var parameters = new List<(string Name, int Offset, int Class, int Type, int Rows, int Columns)>();
@@ -67,8 +66,10 @@ foreach (var member in globals.EnumerateArray())
 {
     var name = member.GetProperty("name").GetString()!;
     var type = Regex.Match(source, @"^(float|int)(\d?)x?(\d?)\s+" + name + @"\s*;", RegexOptions.Multiline).Groups;
-    int rows = type[3].Value == "" ? 1 : int.Parse(type[2].Value);
-    int columns = type[2].Value == "" ? 1 : int.Parse(type[type[3].Value == "" ? 2 : 3].Value);
+    // float is 1x1, floatN is 1xN and floatRxC is RxC.
+    var (rows, columns) = type[2].Value == "" ? (1, 1)
+        : type[3].Value == "" ? (1, int.Parse(type[2].Value))
+        : (int.Parse(type[2].Value), int.Parse(type[3].Value));
     int parameterClass = rows > 1 ? 2 : columns > 1 ? 1 : 0;
     parameters.Add((name, member.GetProperty("offset").GetInt32(), parameterClass, type[1].Value == "int" ? 2 : 3, rows, columns));
 }
@@ -151,7 +152,8 @@ var output = new BinaryWriter(File.Create(args[1]));
 output.Write(Encoding.ASCII.GetBytes("MGFX"));
 output.Write((byte)10);
 output.Write((byte)0);
-output.Write(BitConverter.ToInt32(SHA256.HashData(body.ToArray())));
-output.Write(body.ToArray());
+var bytes = body.ToArray();
+output.Write(BitConverter.ToInt32(SHA256.HashData(bytes)));
+output.Write(bytes);
 output.Close();
 Directory.Delete(work, true);
