@@ -189,7 +189,7 @@ namespace FastIntro
 
             // The song loops until MediaPlayer.Stop is called at finish.
             MediaPlayer.IsRepeating = true;
-            MediaPlayer.Volume = 400;
+            MediaPlayer.Volume = 1.0f;
         }
 
         /// <summary>
