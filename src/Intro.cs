@@ -127,7 +127,7 @@ namespace FastIntro
             {
                 for (int y = 0; y < 600; y++)
                 {
-                    cls[x + (y * x)] = (int)(127.5 + 127.5 * Math.Sin(x / 32.0) + (127.5 + 127.5 * Math.Sin(y / 32.0)) + (127.5 + 127.5 * Math.Sin(Math.Sqrt(x * x + y * y) / 32.0))) / 3;
+                    cls[x + (y * 800)] = (int)(127.5 + 127.5 * Math.Sin(x / 32.0) + (127.5 + 127.5 * Math.Sin(y / 32.0)) + (127.5 + 127.5 * Math.Sin(Math.Sqrt(x * x + y * y) / 32.0))) / 3;
 
                 }
             }
