@@ -167,15 +167,15 @@ namespace FastIntro
             mandelbrotEffect.Parameters["MatrixTransform"].SetValue(halfPixelOffset * projection);
 
             pedo = new PedoDolphin(new Vector2(100, 350));
-            pedo.Textrue = Content.Load<Texture2D>("pedodolphin");
+            pedo.Texture = Content.Load<Texture2D>("pedodolphin");
             pedo.Scale = 0.3f;
 
             loader = new Loader(new Vector2(0, 0));
-            loader.Textrue = Content.Load<Texture2D>("loading");
+            loader.Texture = Content.Load<Texture2D>("loading");
             loader.Scale = 1f;
 
             loaderbar = new Loader(new Vector2(0, 0));
-            loaderbar.Textrue = Content.Load<Texture2D>("loadbar");
+            loaderbar.Texture = Content.Load<Texture2D>("loadbar");
             loaderbar.Scale = 1f;
 
 
@@ -183,7 +183,7 @@ namespace FastIntro
             for (int counter = 0; counter < numberOfColorbars; counter++)
             {
                 copperbars[counter] = new CopperBar(new Vector2(800, 300));
-                copperbars[counter].Textrue = Content.Load<Texture2D>("copperbar");
+                copperbars[counter].Texture = Content.Load<Texture2D>("copperbar");
                 copperbars[counter].Scale = 1f;
             }
 
@@ -362,7 +362,7 @@ namespace FastIntro
                 {
                     // The origin is the texture's bottom-right corner, so Position marks that
                     // corner.
-                    spriteBatch.Draw(bar.Textrue, bar.Position, null, bar.Hue, bar.Angle, new Vector2(bar.Textrue.Width, bar.Textrue.Height), bar.Scale, SpriteEffects.None, bar.Layer);
+                    spriteBatch.Draw(bar.Texture, bar.Position, null, bar.Hue, bar.Angle, new Vector2(bar.Texture.Width, bar.Texture.Height), bar.Scale, SpriteEffects.None, bar.Layer);
                 }
 
                 spriteBatch.End();
@@ -377,16 +377,16 @@ namespace FastIntro
             if (pedo.IsOn)
             {
                 // The origin is bottom-centre, so the sprite pivots and stands on Position.
-                spriteBatch.Draw(pedo.Textrue, pedo.Position, null, pedo.Hue, pedo.Angle, new Vector2(pedo.Textrue.Width / 2, pedo.Textrue.Height), pedo.Scale, SpriteEffects.None, pedo.Layer);
+                spriteBatch.Draw(pedo.Texture, pedo.Position, null, pedo.Hue, pedo.Angle, new Vector2(pedo.Texture.Width / 2, pedo.Texture.Height), pedo.Scale, SpriteEffects.None, pedo.Layer);
             }
             if (scene3)
             {
                 // The origin is subtracted from Position, so a negative origin moves the bar right
                 // and down. At -800 the bar starts at x = 800, and at -20 it is at x = 20, y =
                 // 262.
-                spriteBatch.Draw(loaderbar.Textrue, loaderbar.Position, null, loaderbar.Hue, loaderbar.Angle, new Vector2(loaderbarpos, -262), loaderbar.Scale, SpriteEffects.None, loaderbar.Layer);
+                spriteBatch.Draw(loaderbar.Texture, loaderbar.Position, null, loaderbar.Hue, loaderbar.Angle, new Vector2(loaderbarpos, -262), loaderbar.Scale, SpriteEffects.None, loaderbar.Layer);
                 // The default batch draws in call order, so the loader image lies over the bar.
-                spriteBatch.Draw(loader.Textrue, loader.Position, null, loader.Hue, loader.Angle, new Vector2(0, 0), loader.Scale, SpriteEffects.None, loader.Layer);
+                spriteBatch.Draw(loader.Texture, loader.Position, null, loader.Hue, loader.Angle, new Vector2(0, 0), loader.Scale, SpriteEffects.None, loader.Layer);
             }
         }
 

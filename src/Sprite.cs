@@ -10,7 +10,7 @@ namespace FastIntro
     /// </summary>
     public class Sprite
     {
-        public Texture2D Textrue;
+        public Texture2D Texture;
         public Vector2 Position;
         public Vector2 orgPosition;
         public Color Hue;
