@@ -109,7 +109,7 @@ namespace FastIntro
             Window.Title = "Velsatec FastIntro";
             screenRect = new Rectangle(0, 0, graphics.GraphicsDevice.DisplayMode.Width, graphics.GraphicsDevice.DisplayMode.Height);
             // Height over width, so 800x600 gives 0.75. The shader receives it as Aspect.
-            aspectRatio = (float)GraphicsDevice.Viewport.Height / (float)GraphicsDevice.Viewport.Width;
+            aspectRatio = (float)GraphicsDevice.Viewport.Height / GraphicsDevice.Viewport.Width;
 
             surface = new RenderTarget2D(graphics.GraphicsDevice, 800, 600);
 
@@ -341,8 +341,7 @@ namespace FastIntro
         {
             if (showBg)
             {
-                Rectangle rect1 = new Rectangle(0, 0, 800, 600);
-                spriteBatch.Draw(backgrounds[bgPointer], rect1, null, Color.White, 0.0f, new Vector2(0, 0), SpriteEffects.None, 0);
+                spriteBatch.Draw(backgrounds[bgPointer], new Rectangle(0, 0, 800, 600), null, Color.White, 0.0f, new Vector2(0, 0), SpriteEffects.None, 0);
             }
         }
 
