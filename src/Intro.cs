@@ -170,11 +170,11 @@ namespace FastIntro
             pedo.Texture = Content.Load<Texture2D>("pedodolphin");
             pedo.Scale = 0.3f;
 
-            loader = new Loader(new Vector2(0, 0));
+            loader = new Loader(Vector2.Zero);
             loader.Texture = Content.Load<Texture2D>("loading");
             loader.Scale = 1f;
 
-            loaderbar = new Loader(new Vector2(0, 0));
+            loaderbar = new Loader(Vector2.Zero);
             loaderbar.Texture = Content.Load<Texture2D>("loadbar");
             loaderbar.Scale = 1f;
 
@@ -341,7 +341,7 @@ namespace FastIntro
         {
             if (showBg)
             {
-                spriteBatch.Draw(backgrounds[bgPointer], new Rectangle(0, 0, 800, 600), null, Color.White, 0.0f, new Vector2(0, 0), SpriteEffects.None, 0);
+                spriteBatch.Draw(backgrounds[bgPointer], new Rectangle(0, 0, 800, 600), null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 0);
             }
         }
 
@@ -385,7 +385,7 @@ namespace FastIntro
                 // 262.
                 spriteBatch.Draw(loaderbar.Texture, loaderbar.Position, null, loaderbar.Hue, loaderbar.Angle, new Vector2(loaderbarpos, -262), loaderbar.Scale, SpriteEffects.None, loaderbar.Layer);
                 // The default batch draws in call order, so the loader image lies over the bar.
-                spriteBatch.Draw(loader.Texture, loader.Position, null, loader.Hue, loader.Angle, new Vector2(0, 0), loader.Scale, SpriteEffects.None, loader.Layer);
+                spriteBatch.Draw(loader.Texture, loader.Position, null, loader.Hue, loader.Angle, Vector2.Zero, loader.Scale, SpriteEffects.None, loader.Layer);
             }
         }
 
@@ -393,9 +393,9 @@ namespace FastIntro
         {
             if (scene7)
             {
-                spriteBatch.DrawString(font, "Code:          Nibbler, Bytewise/quokka", new Vector2(20, 45), Color.Yellow, 0.0f, new Vector2(0, 0), 2.0f, SpriteEffects.None, 0);
-                spriteBatch.DrawString(font, "Art:           pixelfox", new Vector2(20, 75), Color.Yellow, 0.0f, new Vector2(0, 0), 2.0f, SpriteEffects.None, 0);
-                spriteBatch.DrawString(font, "Music:         tunesmith/echoes", new Vector2(20, 105), Color.Yellow, 0.0f, new Vector2(0, 0), 2.0f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(font, "Code:          Nibbler, Bytewise/quokka", new Vector2(20, 45), Color.Yellow, 0.0f, Vector2.Zero, 2.0f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(font, "Art:           pixelfox", new Vector2(20, 75), Color.Yellow, 0.0f, Vector2.Zero, 2.0f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(font, "Music:         tunesmith/echoes", new Vector2(20, 105), Color.Yellow, 0.0f, Vector2.Zero, 2.0f, SpriteEffects.None, 0);
             }
         }
     }
