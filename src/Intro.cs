@@ -286,7 +286,7 @@ namespace FastIntro
             pedo.Move(gameTime);
             
             // Zoom shrinks by 0.8% per update. After 100 updates it is about 3 · 0.992^100 ≈ 1.34.
-            zoom *= (1.0f + -1.0f * zoomSpeed);
+            zoom *= (1.0f - zoomSpeed);
             // The step is scaled by zoom, so the pan slows down as the view zooms in.
             pan.Y += 0.11f * moveSpeed * zoom;
 
