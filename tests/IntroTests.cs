@@ -9,14 +9,15 @@ using Xunit;
 namespace FastIntro.Tests
 {
     /// <summary>
-    /// The jobs of one whole run of the intro. The colours are those of the placeholder textures.
+    /// What one whole run of the intro shows and plays. The colours are those of the placeholder
+    /// textures.
     /// </summary>
-    public class IntroJobs : IClassFixture<NormalRun>
+    public class IntroShow : IClassFixture<NormalRun>
     {
         internal static readonly Color White = new(255, 255, 255), Orange = new(255, 128, 0);
         readonly Recording intro;
 
-        public IntroJobs(NormalRun run) => intro = run;
+        public IntroShow(NormalRun run) => intro = run;
 
         // The dolphin swims 1.4 pixels an update from x = 100; its middle is about 30 pixels up.
         internal static Color Dolphin(Recording intro, double time, double swimStart) =>
@@ -118,7 +119,7 @@ namespace FastIntro.Tests
         {
             foreach (var time in new[] { 20.0, 24.0 })
             {
-                Assert.False(intro.Column(time, 400).Contains(IntroJobs.Orange));
+                Assert.False(intro.Column(time, 400).Contains(IntroShow.Orange));
                 Assert.True(intro.Colours(time) > 20);
             }
         }
