@@ -14,7 +14,7 @@ namespace FastIntro.Tests
     /// </summary>
     public class IntroShow : IClassFixture<NormalRun>
     {
-        internal static readonly Color White = new(255, 255, 255), Orange = new(255, 128, 0);
+        internal static readonly Color Orange = new(255, 128, 0);
         readonly Recording intro;
 
         public IntroShow(NormalRun run) => intro = run;
@@ -60,7 +60,7 @@ namespace FastIntro.Tests
             foreach (var time in new[] { 12.0, 17.0 })
             {
                 Assert.True(intro.Colours(time) > 20);
-                Assert.Equal(White, Dolphin(intro, time, 11));
+                Assert.Equal(Color.White, Dolphin(intro, time, 11));
             }
             Assert.NotEqual(intro.Column(12, 400), intro.Column(17, 400));
         }
@@ -73,7 +73,7 @@ namespace FastIntro.Tests
             {
                 Assert.True(intro.Column(time, 400).Contains(Orange));
                 Assert.Equal(Color.Black, intro.At(time, 400, 100));
-                Assert.Equal(White, Dolphin(intro, time, 18));
+                Assert.Equal(Color.White, Dolphin(intro, time, 18));
             }
             Assert.NotEqual(intro.Column(20, 400), intro.Column(21, 400));
         }
@@ -82,7 +82,7 @@ namespace FastIntro.Tests
         public void BeerScene_ShowsBackgroundTwoWithTheDolphin()
         {
             Assert.Equal(new Color(128, 96, 0), intro.At(28, 0, 0));
-            Assert.Equal(White, Dolphin(intro, 28, 25));
+            Assert.Equal(Color.White, Dolphin(intro, 28, 25));
         }
 
         [Fact]
